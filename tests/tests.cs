@@ -106,13 +106,18 @@ public class tests {
         manager game = open();
         Sprite red = game.color[0];
         Transform[] row = Enumerable.Range(0, 8).Select(x => fill(x, 0, red)).ToArray();
-        use(game, 0, 0);
+        for (int n = 9; n < 81; ++n) {
+            fill(n % 9, n / 9, game.color[1 + n % 2]);
+        }
+        // A dot now, and next an i2 that fits only once the row has cleared.
+        use(game, 0, 1);
         cells(manager.current)[0].GetComponent<SpriteRenderer>().sprite = red;
         host.drop(8, 0);
         Assert.Equal("clear", sound(game));
-        Assert.Equal(0, taken());
+        Assert.Equal(72, taken());
         host.run();
         Assert.All(row, c => Assert.True(c == null));
+        Assert.True(manager.current != null);
         Assert.Equal("9", game.currentScore.text);
         Assert.Equal("9", game.bestScore.text);
         Assert.Equal("9", PlayerPrefs.GetString("bestScore", "0"));
