@@ -226,8 +226,8 @@ public class manager : MonoBehaviour {
         if (next == null) {
             index = chooseColor();
             current = Instantiate(type[chooseType()], currentPosition, Quaternion.identity);
-            foreach (SpriteRenderer grid in current.GetComponentsInChildren<SpriteRenderer>()) {
-                grid.sprite = color[index];
+            foreach (SpriteRenderer cell in current.GetComponentsInChildren<SpriteRenderer>()) {
+                cell.sprite = color[index];
             }
         } else {
             // The promoted piece goes back to full size and becomes draggable again. The scale
@@ -236,8 +236,7 @@ public class manager : MonoBehaviour {
             current.transform.DOMove(currentPosition, 0.5f);
             current.transform.DOScale(scale, 0.5f);
             current.GetComponent<QuickDrag>().enabled = true;
-            QuickTouch[] qt = current.GetComponents<QuickTouch>();
-            foreach (QuickTouch q in qt) {
+            foreach (QuickTouch q in current.GetComponents<QuickTouch>()) {
                 q.enabled = true;
             }
         }
@@ -249,8 +248,8 @@ public class manager : MonoBehaviour {
         } else {
             next = Instantiate(type[chooseType()], nextPosition, Quaternion.identity);
             index = chooseColor();
-            foreach (SpriteRenderer grid in next.GetComponentsInChildren<SpriteRenderer>()) {
-                grid.sprite = color[index];
+            foreach (SpriteRenderer cell in next.GetComponentsInChildren<SpriteRenderer>()) {
+                cell.sprite = color[index];
             }
         }
         // The full size is saved before the preview is shrunk, so it can be restored on promotion.
@@ -259,8 +258,7 @@ public class manager : MonoBehaviour {
         next.transform.localScale = scale / 1.5f;
         // Drag and touch are turned off so that only the current piece can be handled.
         next.GetComponent<QuickDrag>().enabled = false;
-        QuickTouch[] qtt = next.GetComponents<QuickTouch>();
-        foreach (QuickTouch q in qtt) {
+        foreach (QuickTouch q in next.GetComponents<QuickTouch>()) {
             q.enabled = false;
         }
         // This checks the new current piece against the board, so it must run after the promotion
