@@ -21,7 +21,7 @@ public class manager : MonoBehaviour {
     /// </summary>
     public static int isMuted = 0;
     public Text gameOver;
-    private Vector3 menuO;
+    private Vector3 menuOrigin;
     private Vector3 menuPosition = new Vector3(3.9f, -3.1f, 90);
     public Text currentScore;
     public Text bestScore;
@@ -54,10 +54,10 @@ public class manager : MonoBehaviour {
     }
 
     public void openMenu() {
-        if (menu.transform.position == menuO) {
+        if (menu.transform.position == menuOrigin) {
             menu.transform.DOMove(targetMenu.transform.position, 0.5f);
         } else {
-            menu.transform.DOMove(menuO, 0.5f);
+            menu.transform.DOMove(menuOrigin, 0.5f);
         }
     }
 
@@ -411,7 +411,7 @@ public class manager : MonoBehaviour {
     /// currentPosition and nextPosition.
     /// </summary>
     void Start() {
-        menuO = menu.transform.position;
+        menuOrigin = menu.transform.position;
         bestScore.text = PlayerPrefs.GetString("bestScore", "0");
         isMuted = PlayerPrefs.GetInt("music", 0);
         hand = PlayerPrefs.GetInt("hand", 0);
