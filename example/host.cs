@@ -88,7 +88,7 @@ public static class host {
         game.currentScore.text = game.bestScore.text = "0";
         game.gameOver = ui<Text>("game over");
         game.gameOver.text = "game over";
-        game.gameOver.transform.localScale = new Vector3(0, 0, 0);
+        game.gameOver.transform.localScale = Vector3.zero;
         game.musicControl = ui<Image>("music");
         game.handDirection = ui<Image>("hand");
         game.rect = ui<Image>("rect");
@@ -136,7 +136,7 @@ public static class host {
         return $"score {game.currentScore.text}   best {game.bestScore.text}\n{board}\n"
             + $"current: {describe(manager.current)}\nnext: {describe(manager.next)}\n"
             + $"music: {game.musicControl.sprite.name}   hand: {game.handDirection.sprite.name}   menu: {(game.menu.transform.position == game.targetMenu.transform.position ? "open" : "closed")}\n"
-            + (game.gameOver.transform.localScale == new Vector3(1, 1, 1) ? "GAME OVER\n" : "")
+            + (game.gameOver.transform.localScale == Vector3.one ? "GAME OVER\n" : "")
             + $"sound: {audio.played?.name ?? "none"}   volume {AudioListener.volume}";
     }
 

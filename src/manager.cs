@@ -163,7 +163,7 @@ public class manager : MonoBehaviour {
     public void over() {
         Destroy(current);
         Destroy(next);
-        gameOver.transform.DOScale(new Vector3(1, 1, 1), 0.5f);
+        gameOver.transform.DOScale(Vector3.one, 0.5f);
     }
 
     public void mute() {
@@ -314,7 +314,7 @@ public class manager : MonoBehaviour {
                     if (x == 8) {
                         isDeleted = true;
                         for (int n = 0; n < 9; ++n) {
-                            grid.Grid[n, y].DOScale(new Vector3(0, 0, 0), 0.5f);
+                            grid.Grid[n, y].DOScale(Vector3.zero, 0.5f);
                             StartCoroutine(destroy(0.5f, grid.Grid[n, y].gameObject));
                             addScore(1);
                             grid.Grid[n, y] = null;
@@ -346,7 +346,7 @@ public class manager : MonoBehaviour {
                             isDeleted = true;
                             for (int m = n; m < n + 3; ++m) {
                                 for (int l = k; l < k + 3; ++l) {
-                                    grid.Grid[m, l].DOScale(new Vector3(0, 0, 0), 0.5f);
+                                    grid.Grid[m, l].DOScale(Vector3.zero, 0.5f);
                                     StartCoroutine(destroy(0.5f, grid.Grid[m, l].gameObject));
                                     addScore(1);
                                     grid.Grid[m, l] = null;
@@ -376,7 +376,7 @@ public class manager : MonoBehaviour {
                     if (y == 8) {
                         isDeleted = true;
                         for (int n = 0; n < 9; ++n) {
-                            grid.Grid[x, n].DOScale(new Vector3(0, 0, 0), 0.5f);
+                            grid.Grid[x, n].DOScale(Vector3.zero, 0.5f);
                             StartCoroutine(destroy(0.5f, grid.Grid[x, n].gameObject));
                             addScore(1);
                             grid.Grid[x, n] = null;

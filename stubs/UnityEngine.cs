@@ -172,7 +172,7 @@ namespace UnityEngine {
     /// </summary>
     public class Transform : Component {
         public Vector3 localPosition;
-        public Vector3 localScale = new Vector3(1, 1, 1);
+        public Vector3 localScale = Vector3.one;
         internal float angle;
         internal List<Transform> children = new List<Transform>();
         Transform up;
@@ -218,6 +218,9 @@ namespace UnityEngine {
             this.y = y;
             this.z = z;
         }
+
+        public static Vector3 zero => new Vector3(0, 0, 0);
+        public static Vector3 one => new Vector3(1, 1, 1);
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);

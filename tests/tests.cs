@@ -63,8 +63,8 @@ public class tests {
         Assert.Same(game.noMusic, game.musicControl.sprite);
         Assert.Equal(0, AudioListener.volume);
         Assert.Same(game.rightHand, game.handDirection.sprite);
-        Assert.True(manager.current.transform.position == manager.right && manager.current.transform.localScale == new Vector3(1, 1, 1));
-        Assert.True(manager.next.transform.position == manager.left && manager.next.transform.localScale == new Vector3(1, 1, 1) / 1.5f);
+        Assert.True(manager.current.transform.position == manager.right && manager.current.transform.localScale == Vector3.one);
+        Assert.True(manager.next.transform.position == manager.left && manager.next.transform.localScale == Vector3.one / 1.5f);
         Assert.False(manager.next.GetComponent<QuickDrag>().enabled);
     }
 
@@ -79,7 +79,7 @@ public class tests {
         Assert.Equal(cells(placed).Length, taken());
         Assert.Equal("place", sound(game));
         Assert.Same(next, manager.current);
-        Assert.True(next.transform.position == manager.currentPosition && next.transform.localScale == new Vector3(1, 1, 1));
+        Assert.True(next.transform.position == manager.currentPosition && next.transform.localScale == Vector3.one);
         Assert.True(next.GetComponent<QuickDrag>().enabled);
         Assert.True(manager.next != null && manager.next != next);
     }
@@ -153,7 +153,7 @@ public class tests {
         host.drop(0, 0);
         host.run();
         Assert.True(manager.current == null && next == null && manager.next == null);
-        Assert.True(game.gameOver.transform.localScale == new Vector3(1, 1, 1));
+        Assert.True(game.gameOver.transform.localScale == Vector3.one);
         Assert.Equal("game over", sound(game));
     }
 
